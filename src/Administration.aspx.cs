@@ -224,7 +224,7 @@ namespace InquiryManager
         /// <param name="e">イベント引数</param>
         protected void ButtonInquiryExport_Click(object sender, EventArgs e)
         {
-            Export("TableInquiry","inpuiry",sdsInquiry);
+            Export("TableInquiry","inquiry",sdsInquiry);
         }
 
         /// <summary>
