@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Administration.aspx.cs" Inherits="InquiryManager.Administration" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Administration.aspx.cs" Inherits="InquiryManager.Administration" ContentType="text/html; charset=utf-8" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">

@@ -58,7 +58,7 @@
             <asp:Button ID="ButtonNew" runat="server" Text="新規" OnClick="ButtonNew_Click" CausesValidation="false" />
             <asp:Label ID="LabelNumRows" runat="server" />
             <asp:GridView ID="GridView1" runat="server" DataSourceID="sdsInquiry1" DataKeyNames="InquiryID" AutoGenerateColumns="false"
-                AutoGenerateSelectButton="true" AllowSorting="true" AllowPaging="true" PageSize="20"
+                AutoGenerateSelectButton="true" AllowSorting="true" AllowPaging="true"
                 OnSelectedIndexChanging="GridView1_SelectedIndexChanging" OnSorted="GridView1_Sorted" OnPageIndexChanged="GridView1_PageIndexChanged">
                 <Columns>
                     <asp:BoundField DataField="InquiryID" HeaderText="問い合わせID" SortExpression="InquiryID" />
