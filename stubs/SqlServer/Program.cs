@@ -204,15 +204,15 @@ class TdsSession
         string proc = nameLength == 0xFFFF ? (r.ReadUInt16() == 10 ? "sp_executesql" : "?") : Encoding.Unicode.GetString(r.ReadBytes(nameLength * 2));
         r.ReadUInt16();
         var parameters = new List<(string Name, object Value, bool Supplied)>();
-        while (r.BaseStream.Position < r.BaseStream.Length)
-        {
-            string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2)).TrimStart('@');
-            byte status = r.ReadByte();
-            parameters.Add((name, ReadValue(r), (status & 0x02) == 0));
-        }
         int returnValue = 0;
         try
         {
+            while (r.BaseStream.Position < r.BaseStream.Length)
+            {
+                string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2)).TrimStart('@');
+                byte status = r.ReadByte();
+                parameters.Add((name, ReadValue(r), (status & 0x02) == 0));
+            }
             foreach (var p in parameters.Where(p => !p.Supplied))
             {
                 throw new InvalidDataException(string.Format("Procedure or function '{0}' expects parameter '@{1}', which was not supplied.", proc, p.Name));
