@@ -63,7 +63,7 @@ namespace InquiryManager
                 // "を出力
                 buf.Append("\"");
                 // 最初の項目を出力
-                buf.Append(row[0].ToString());
+                buf.Append(row[0].ToString().Replace("\"","\"\"").Replace("\r\n","_\r\n"));
 
                 // 2列目から最後まで処理
                 for (int i = 1; i < row.Table.Columns.Count; i++)
@@ -73,8 +73,7 @@ namespace InquiryManager
                     buf.Append("\",\"");
                     // Doubling quotes and appending "_" before each CRLF lets Import reverse the
                     // line-break step. Only CRLF gets the marker, so a bare LF or CR inside a
-                    // value is written unchanged. Column 0 skips both steps, so a quote or CRLF in
-                    // the first column is written raw.
+                    // value is written unchanged.
                     buf.Append(row[i].ToString().Replace("\"","\"\"").Replace("\r\n","_\r\n"));
                 }
 

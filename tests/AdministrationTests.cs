@@ -5,7 +5,7 @@ namespace InquiryManager.Tests
     [Collection("app")]
     public class AdministrationTests
     {
-        const string Emp = "\"E1\",\"山田\",\"設計部\",\"メモ \"\"引用\"\"_\r\n二行目\"\n\"E2\",\"佐藤\",\"営業部\",\"\"\n";
+        const string Emp = "\"E1\",\"山田\",\"設計部\",\"メモ \"\"引用\"\"_\r\n二行目\"\n\"E2\"\"\",\"佐藤\",\"営業部\",\"\"\n";
         const string Inquiry = "\"7\",\"2026/12/01 9:30:00\",\"E1\",\"E2\",\"2026/12/20 0:00:00\",\"\",\"客 \"\"A\"\"\",\"M1\",\"\",\"1.5\",\"ES-1\",\"依頼_\r\n二行目\",\"\",\"\"\n";
 
         static string Export(string table, out string fileName)
