@@ -218,55 +218,55 @@ namespace InquiryManager
 
         protected void DropDownListDesignerDepertment1_SelectedIndexChanged(object sender, EventArgs e)
         {
+            DropDownListDesignerName1.Items.Clear();
+            DropDownListDesignerName1.Items.Add(new ListItem());
             if (DropDownListDesignerDepertment1.Text == "")
             {
                 sdsDesignerName1.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] ");
             }
             else
             {
-                DropDownListDesignerName1.Items.Clear();
-                DropDownListDesignerName1.Items.Add(new ListItem());
                 sdsDesignerName1.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] WHERE [EmpDepertment] = '{0}'", DropDownListDesignerDepertment1.Text.Replace("'", "''"));
             }
         }
 
         protected void DropDownListSalespersonDepertment1_SelectedIndexChanged(object sender, EventArgs e)
         {
+            DropDownListSalespersonName1.Items.Clear();
+            DropDownListSalespersonName1.Items.Add(new ListItem());
             if (DropDownListSalespersonDepertment1.Text == "")
             {
                 sdsSalespersonName1.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] ");
             }
             else
             {
-                DropDownListSalespersonName1.Items.Clear();
-                DropDownListSalespersonName1.Items.Add(new ListItem());
                 sdsSalespersonName1.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] WHERE [EmpDepertment] = '{0}'", DropDownListSalespersonDepertment1.Text.Replace("'", "''"));
             }
         }
         protected void DropDownListDesignerDepertment2_SelectedIndexChanged(object sender, EventArgs e)
         {
+            ((DropDownList)FormView1.FindControl("DropDownListDesignerName2")).Items.Clear();
+            ((DropDownList)FormView1.FindControl("DropDownListDesignerName2")).Items.Add(new ListItem());
             if (((DropDownList)FormView1.FindControl("DropDownListDesignerDepertment2")).Text == "")
             {
                 sdsDesignerName2.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] ");
             }
             else
             {
-                ((DropDownList)FormView1.FindControl("DropDownListDesignerName2")).Items.Clear();
-                ((DropDownList)FormView1.FindControl("DropDownListDesignerName2")).Items.Add(new ListItem());
                 sdsDesignerName2.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] WHERE [EmpDepertment] = '{0}'", ((DropDownList)FormView1.FindControl("DropDownListDesignerDepertment2")).Text.Replace("'", "''"));
             }
         }
 
         protected void DropDownListSalespersonDepertment2_SelectedIndexChanged(object sender, EventArgs e)
         {
+            ((DropDownList)FormView1.FindControl("DropDownListSalespersonName2")).Items.Clear();
+            ((DropDownList)FormView1.FindControl("DropDownListSalespersonName2")).Items.Add(new ListItem());
             if (((DropDownList)FormView1.FindControl("DropDownListSalespersonDepertment2")).Text == "")
             {
                 sdsSalespersonName2.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] ");
             }
             else
             {
-                ((DropDownList)FormView1.FindControl("DropDownListSalespersonName2")).Items.Clear();
-                ((DropDownList)FormView1.FindControl("DropDownListSalespersonName2")).Items.Add(new ListItem());
                 sdsSalespersonName2.SelectCommand = string.Format("SELECT [EmpID], [EmpName], [EmpDepertment] FROM [TableEmp] WHERE [EmpDepertment] = '{0}'", ((DropDownList)FormView1.FindControl("DropDownListSalespersonDepertment2")).Text.Replace("'", "''"));
             }
         }

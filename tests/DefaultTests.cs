@@ -69,6 +69,8 @@ namespace InquiryManager.Tests
             var page = new Browser().Get("Default.aspx");
             page.Post(target: "DropDownListDesignerDepertment1", values: new[] { "DropDownListDesignerDepertment1", "設計部" });
             Assert.Equal(new[] { "", "E1", "E3" }, Options(page, "DropDownListDesignerName1").OrderBy(id => id));
+            page.Post(target: "DropDownListDesignerDepertment1", values: new[] { "DropDownListDesignerDepertment1", "" });
+            Assert.Equal(new[] { "", "E1", "E2", "E3" }, Options(page, "DropDownListDesignerName1").OrderBy(id => id));
             page = Open("1", edit: true);
             page.Post(target: "FormView1$DropDownListSalespersonDepertment2", values: new[] { "FormView1$DropDownListSalespersonDepertment2", "設計部" });
             Assert.Equal(new[] { "", "E1", "E3" }, Options(page, "FormView1$DropDownListSalespersonName2").OrderBy(id => id));
