@@ -17,9 +17,9 @@ dotnet build src/InquiryManager.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o stubs/SqlServer/bin
 
 dotnet stubs/SqlServer/bin/SqlServer.dll src/App_Data/CreateDatabase.sql &
-wait_for "exec 3<>/dev/tcp/127.0.0.1/1433"
+wait_for "(: </dev/tcp/127.0.0.1/1433)"
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$PWD" -c nginx.conf &
-wait_for "exec 3<>/dev/tcp/127.0.0.1/8080"
+wait_for "(: </dev/tcp/127.0.0.1/8080)"
 echo "InquiryManager: http://127.0.0.1:8080/Default.aspx"
 wait
