@@ -213,9 +213,10 @@ class TdsSession
                 byte status = r.ReadByte();
                 parameters.Add((name, ReadValue(r), (status & 0x02) == 0));
             }
-            foreach (var p in parameters.Where(p => !p.Supplied))
+            var missing = parameters.FirstOrDefault(p => !p.Supplied);
+            if (missing.Name != null)
             {
-                throw new InvalidDataException(string.Format("Procedure or function '{0}' expects parameter '@{1}', which was not supplied.", proc, p.Name));
+                throw new InvalidDataException(string.Format("Procedure or function '{0}' expects parameter '@{1}', which was not supplied.", proc, missing.Name));
             }
             MySqlCommand cmd;
             if (proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
