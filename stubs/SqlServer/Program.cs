@@ -56,6 +56,7 @@ class TdsSession
                     case 0x10: Login(data); break;
                     case 0x01: Batch(data); break;
                     case 0x03: Rpc(data); break;
+                    case 0x0E: Transaction(data); break;
                     case 0x06: Done(0xFD, 0x0020, 0); break;
                     default: throw new InvalidDataException("TDS packet type " + type);
                 }
@@ -255,6 +256,23 @@ class TdsSession
         }
         w.Write((byte)0x79); w.Write(returnValue);
         Done(0xFE, 0, 0);
+    }
+
+    /// <summary>
+    /// トランザクション管理要求（5: 開始、7: コミット、8: ロールバック）を MariaDB の接続で行う。
+    /// </summary>
+    void Transaction(byte[] data)
+    {
+        ushort request = BitConverter.ToUInt16(data, BitConverter.ToInt32(data, 0));
+        string sql = request == 5 ? "START TRANSACTION" : request == 7 ? "COMMIT" : request == 8 ? "ROLLBACK"
+            : throw new InvalidDataException("TM request " + request);
+        new MySqlCommand(sql, db).ExecuteNonQuery();
+        // ENVCHANGE 8/9/10: 開始なら新しい値、終了なら古い値がトランザクション記述子
+        byte[] descriptor = BitConverter.GetBytes(1L);
+        w.Write((byte)0xE3); w.Write((ushort)11); w.Write((byte)(request == 5 ? 8 : request + 2));
+        w.Write((byte)(request == 5 ? 8 : 0)); w.Write(request == 5 ? descriptor : new byte[0]);
+        w.Write((byte)(request == 5 ? 0 : 8)); w.Write(request == 5 ? new byte[0] : descriptor);
+        Done(0xFD, 0, 0);
     }
 
     /// <summary>
