@@ -180,10 +180,10 @@ namespace InquiryManager
                 = ((DropDownList)FormView1.FindControl("DropDownListSalespersonName2")).SelectedValue;
 
             e.Command.Parameters["@ResponseTimeLimit"].Value
-                = dateTimeStringToObject(((TextBox)FormView1.FindControl("TextBoxResponseTimeLimit2")).Text);
+                = dateTimeStringToObject(((TextBox)FormView1.FindControl("TextBoxResponseTimeLimit2")).Text) ?? DBNull.Value;
 
             e.Command.Parameters["@ResponseTime"].Value
-                = dateTimeStringToObject(((TextBox)FormView1.FindControl("TextBoxResponseTime2")).Text);
+                = dateTimeStringToObject(((TextBox)FormView1.FindControl("TextBoxResponseTime2")).Text) ?? DBNull.Value;
 
             HttpCookie cookie = new HttpCookie(DESIGNER_ID_INSERT_COOKIE, HttpUtility.UrlEncode(((DropDownList)FormView1.FindControl("DropDownListDesignerName2")).SelectedValue));
             cookie.Expires = DateTime.Now.AddMonths(3);

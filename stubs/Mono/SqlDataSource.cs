@@ -1,4 +1,4 @@
-// Mono の System.Web の補い（スタブ）: .NET の SqlDataSourceView は挿入・更新・削除の直前に、値が null のパラメーターを
+// Mono の System.Web の補い（スタブ）: .NET の SqlDataSourceView は挿入・更新・削除のイベントを起こす前に、値が null のパラメーターを
 // DBNull に置き換えるが、Mono のものはしない。Web.config の tagMapping で asp:SqlDataSource をこのクラスに置き換える。
 using System;
 using System.Data.Common;
@@ -22,20 +22,20 @@ namespace MonoCompat
 
             protected override void OnInserting(SqlDataSourceCommandEventArgs e)
             {
-                base.OnInserting(e);
                 ReplaceNullValues(e.Command);
+                base.OnInserting(e);
             }
 
             protected override void OnUpdating(SqlDataSourceCommandEventArgs e)
             {
-                base.OnUpdating(e);
                 ReplaceNullValues(e.Command);
+                base.OnUpdating(e);
             }
 
             protected override void OnDeleting(SqlDataSourceCommandEventArgs e)
             {
-                base.OnDeleting(e);
                 ReplaceNullValues(e.Command);
+                base.OnDeleting(e);
             }
 
             static void ReplaceNullValues(DbCommand command)
