@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Text;
 using System.IO;
 using System.Web;
@@ -129,79 +130,100 @@ namespace InquiryManager
             // has closed the parser's handle.
             file.SaveAs(tempFilepath);
 
-            // テーブル削除コマンド作成
-            sds.DeleteCommand = string.Format("DELETE FROM [{0}]", tableName);
-
-            // 削除実行
-            sds.Delete();
-
-            // CSVファイルを開く
-            using (TextFieldParser parser = new TextFieldParser(tempFilepath, System.Text.Encoding.UTF8))
+            try
             {
-                // 項目区切は","
-                parser.TextFieldType = FieldType.Delimited;
-                // TextFieldParser handles doubled quotes and line breaks inside quoted fields, so
-                // the row shapes written by Export read back as single records.
-                parser.SetDelimiters(",");
-
-                // 一行ずつ
-                while (!parser.EndOfData)
+                // 削除と登録を1つのトランザクションで行い、途中で失敗したら元の行に戻す
+                using (SqlConnection con = new SqlConnection(sds.ConnectionString))
                 {
-                    // カンマ区切りで読み込み
-                    string[] data = parser.ReadFields();
+                    con.Open();
+                    SqlTransaction transaction = con.BeginTransaction();
 
-                    // 項目ごとに処理
-                    for (int i = 0; i < data.Length; i++)
-                    {
-                        // 改行の前の_を取り除く
-                        data[i] = data[i].Replace("_\r\n", "\r\n");
-                    }
+                    // テーブル削除コマンド作成
+                    sds.DeleteCommand = string.Format("DELETE FROM [{0}]", tableName);
 
-                    // 登録コマンド作成
-                    sds.InsertParameters.Clear();
-                    // The parameter list is cleared and the SQL rebuilt on every row because the
-                    // count of non-empty fields can differ from line to line.
-                    StringBuilder buf = new StringBuilder();
-                    buf.Append(string.Format("INSERT INTO [{0}] VALUES (", tableName));
-                    // An empty field becomes SQL NULL rather than an empty string, so empty text
-                    // values do not survive an export and re-import. Field 0 is read without a
-                    // length check, so this runs on every parsed line.
-                    if (data[0] == "")
+                    // 削除実行
+                    new SqlCommand(sds.DeleteCommand, con, transaction).ExecuteNonQuery();
+
+                    // CSVファイルを開く
+                    using (TextFieldParser parser = new TextFieldParser(tempFilepath, System.Text.Encoding.UTF8))
                     {
-                        buf.Append("NULL");
-                    }
-                    else
-                    {
-                        buf.Append("@p0");
-                        sds.InsertParameters.Add(new Parameter("p0", TypeCode.String, data[0]));
-                    }
-                    // Values are inserted by position with no column list, so the file's field
-                    // order and count must match the table's columns. Every value is bound as a
-                    // string and left to the database to convert.
-                    for (int i = 1; i < data.Length; i++)
-                    {
-                        if (data[i] == "")
+                        // 項目区切は","
+                        parser.TextFieldType = FieldType.Delimited;
+                        // TextFieldParser handles doubled quotes and line breaks inside quoted fields, so
+                        // the row shapes written by Export read back as single records.
+                        parser.SetDelimiters(",");
+                        // 項目の前後の空白は取り除かない
+                        parser.TrimWhiteSpace = false;
+
+                        // 一行ずつ
+                        while (!parser.EndOfData)
                         {
-                            buf.Append(",NULL");
-                        }
-                        else
-                        {
-                            buf.Append(",@p" + i);
-                            sds.InsertParameters.Add(new Parameter("p" + i, TypeCode.String, data[i]));
+                            // カンマ区切りで読み込み
+                            string[] data = parser.ReadFields();
+
+                            // 項目ごとに処理
+                            for (int i = 0; i < data.Length; i++)
+                            {
+                                // 改行の前の_を取り除く
+                                data[i] = data[i].Replace("_\r\n", "\r\n");
+                            }
+
+                            // 登録コマンド作成
+                            sds.InsertParameters.Clear();
+                            // The parameter list is cleared and the SQL rebuilt on every row because the
+                            // count of non-empty fields can differ from line to line.
+                            StringBuilder buf = new StringBuilder();
+                            buf.Append(string.Format("INSERT INTO [{0}] VALUES (", tableName));
+                            // An empty field becomes SQL NULL rather than an empty string, so empty text
+                            // values do not survive an export and re-import. Field 0 is read without a
+                            // length check, so this runs on every parsed line.
+                            if (data[0] == "")
+                            {
+                                buf.Append("NULL");
+                            }
+                            else
+                            {
+                                buf.Append("@p0");
+                                sds.InsertParameters.Add(new Parameter("p0", TypeCode.String, data[0]));
+                            }
+                            // Values are inserted by position with no column list, so the file's field
+                            // order and count must match the table's columns. Every value is bound as a
+                            // string and left to the database to convert.
+                            for (int i = 1; i < data.Length; i++)
+                            {
+                                if (data[i] == "")
+                                {
+                                    buf.Append(",NULL");
+                                }
+                                else
+                                {
+                                    buf.Append(",@p" + i);
+                                    sds.InsertParameters.Add(new Parameter("p" + i, TypeCode.String, data[i]));
+                                }
+                            }
+                            buf.Append(")");
+
+                            // コマンド設定
+                            sds.InsertCommand = buf.ToString();
+
+                            // コマンド実行
+                            SqlCommand cmd = new SqlCommand(sds.InsertCommand, con, transaction);
+                            foreach (Parameter p in sds.InsertParameters)
+                            {
+                                cmd.Parameters.AddWithValue("@" + p.Name, p.DefaultValue);
+                            }
+                            cmd.ExecuteNonQuery();
                         }
                     }
-                    buf.Append(")");
 
-                    // コマンド設定
-                    sds.InsertCommand = buf.ToString();
-
-                    // コマンド実行
-                    sds.Insert();
+                    transaction.Commit();
                 }
             }
-
-            // 一時ファイル削除
-            File.Delete(tempFilepath);
+            finally
+            {
+                // 一時ファイル削除
+                File.Delete(tempFilepath);
+            }
         }
 
         /// <summary>

@@ -48,10 +48,12 @@ namespace InquiryManager.Tests
         }
 
         [Fact]
-        public void ImportWithNoFileLeavesTheRows()
+        public void ImportWithNoFileOrABadFileLeavesTheRows()
         {
             Browser.Import("Emp", Emp);
             new Browser().Get("Administration.aspx").Post("ButtonEmpImport");
+            Assert.Equal(Emp, Export("Emp", out _));
+            Assert.Throws<Xunit.Sdk.TrueException>(() => Browser.Import("Emp", "\"E9\",\"x\",\"y\",\"\"\n\"E10\"\n"));
             Assert.Equal(Emp, Export("Emp", out _));
         }
 
