@@ -268,10 +268,10 @@ class TdsSession
             : throw new InvalidDataException("TM request " + request);
         new MySqlCommand(sql, db).ExecuteNonQuery();
         // ENVCHANGE 8/9/10: 開始なら新しい値、終了なら古い値がトランザクション記述子
-        byte[] descriptor = BitConverter.GetBytes(1L);
+        byte[] descriptor = BitConverter.GetBytes(1L), none = new byte[0];
+        byte[] newValue = request == 5 ? descriptor : none, oldValue = request == 5 ? none : descriptor;
         w.Write((byte)0xE3); w.Write((ushort)11); w.Write((byte)(request == 5 ? 8 : request + 2));
-        w.Write((byte)(request == 5 ? 8 : 0)); w.Write(request == 5 ? descriptor : new byte[0]);
-        w.Write((byte)(request == 5 ? 0 : 8)); w.Write(request == 5 ? new byte[0] : descriptor);
+        w.Write((byte)newValue.Length); w.Write(newValue); w.Write((byte)oldValue.Length); w.Write(oldValue);
         Done(0xFD, 0, 0);
     }
 
