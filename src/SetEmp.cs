@@ -57,9 +57,6 @@ namespace InquiryManager
             MultiView1.ActiveViewIndex = 0;
         }
 
-        public SetEmp()
-        {
-        }
         protected void LinkButtonGoList_Click(object sender, EventArgs e)
         {
             MultiView1.ActiveViewIndex = 0;
